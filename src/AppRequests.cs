@@ -3,9 +3,6 @@ using System.Net.Http.Json;
 
 namespace EnviroGuardRadar
 {
-    public record Credentials { public string UserName { get; set; } = ""; public string Password { get; set; } = ""; }
-    public record Registration { public string UserName { get; set; } = ""; public string Password { get; set; } = ""; public string MAC { get; set; } = ""; public string SerialNumber { get; set; } = ""; public string Name { get; set; } = ""; }
-
     public static class MonitorAppRequests
     {
         private static readonly HttpClient httpClient = new() { BaseAddress = new Uri("https://monitor-app.example") };
