@@ -5,7 +5,7 @@ namespace EnviroGuardRadar
 {
     public static class MonitorAppRequests
     {
-        private static readonly HttpClient httpClient = new() { BaseAddress = new Uri("https://monitor-app.example") };
+        private static readonly HttpClient httpClient = new() { BaseAddress = new Uri(Environment.GetEnvironmentVariable("MONITOR_APP_URL") ?? "https://monitor-app.example") };
         private const string apiKey = "YOUR_API_KEY";
         public static readonly string Success = "OK";
         public static readonly string Exists = "EXIST";

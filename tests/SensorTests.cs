@@ -73,4 +73,23 @@ public class SensorTests : IDisposable
         Assert.Equal(OpResult.OK, await ResetDevice(From, "EG000001", Pass));
         Assert.Equal("SENSOR1", (await Find("EG000001")).Name);
     }
+
+    [Fact]
+    public async Task ActivationRegistersTheSensorOnceAndTurnsItsCloudOn()
+    {
+        const string url = "http://127.0.0.1:5080/";
+        using var cloud = new CloudStub(url, "user", "cloudpass");
+        Environment.SetEnvironmentVariable("MONITOR_APP_URL", url); // before MonitorAppRequests is first used
+
+        Assert.Equal((true, MonitorAppRequests.Success), await MonitorAppRequests.CheckCredentials("user", "cloudpass"));
+        Assert.Equal((false, "Username or password incorrect for Cloud service..."), await MonitorAppRequests.CheckCredentials("user", "wrong"));
+
+        var (res, msg, id) = await MonitorAppRequests.Activate("user", "cloudpass", "Sensor1", "00:11:22:33:44:01", "EG000001");
+        Assert.True(res && msg == MonitorAppRequests.Success && id.Length > 0);
+        Assert.Equal((false, MonitorAppRequests.Exists, ""), await MonitorAppRequests.Activate("user", "cloudpass", "Sensor1", "00:11:22:33:44:01", "EG000001"));
+        Assert.Equal((false, MonitorAppRequests.Fail, ""), await MonitorAppRequests.Activate("user", "wrong", "Sensor2", "00:11:22:33:44:02", "EG000002"));
+
+        Assert.Equal(OpResult.OK, await ActiveCloud(From, "EG000001", Pass, id));
+        Assert.Equal("CE MonitorApp", (await Find("EG000001")).Cloud);
+    }
 }
