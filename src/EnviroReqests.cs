@@ -315,7 +315,7 @@ public static class EnviroReqests
 			foreach (var str in arr1)
 			{
 				if (str.StartsWith(prop)) {
-					SetProp(item, prop, str.Replace(prop, "").Replace("=", "") ?? "");
+					SetProp(item, prop, str.Split('=', 2).ElementAtOrDefault(1) ?? "");
 					break;
 				}
 			}
