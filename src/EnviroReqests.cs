@@ -30,7 +30,7 @@ public static class EnviroReqests
             : (str.Split(" ") is string[] arr 
                 && arr.Length == 2) 
 					? new OpResultData {
-						Result = (arr[0]) switch
+						Result = arr[0] switch
 						{
 							"EGPI_OK" => OpResult.OK,
 							"EGPI_BAD_PASS" => OpResult.BAD_PASS,
@@ -304,7 +304,7 @@ public static class EnviroReqests
 			return null;
 		}
 		
-		var arr1 = content.Trim('(', ')')
+		var pairs = content.Trim('(', ')')
 			.Replace("'", string.Empty)
 			.Split(',').Select(e => e.Trim()).ToArray();
 					
@@ -312,7 +312,7 @@ public static class EnviroReqests
 
 		foreach (var prop in Props)
 		{
-			foreach (var str in arr1)
+			foreach (var str in pairs)
 			{
 				if (str.StartsWith(prop)) {
 					SetProp(item, prop, str.Split('=', 2).ElementAtOrDefault(1) ?? "");
